@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using Common;
+using EnumTypes = Common.EnumTypes;
 
 /// <summary>
 /// One category button; its index is the position in configData.folderList, which CategorySV uses

@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using Common;
+using EnumTypes = Common.EnumTypes;
 
 public class CategorySV : MonoBehaviour
 {

@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using Common;
+using EnumTypes = Common.EnumTypes;
 using UnityEngine.EventSystems;
 
 /// <summary>

@@ -7,6 +7,7 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using TMPro;
 using Common;
+using EnumTypes = Common.EnumTypes;
 
 public class FabricSV : MonoBehaviour
 {

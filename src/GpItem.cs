@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using Common;
+using EnumTypes = Common.EnumTypes;
 
 /// <summary>
 /// One group or parts button; index 0 is the "All" button.
