@@ -34,7 +34,8 @@ public class Player
         this.input = input;
         // The dialog needs a display; without one no dialog can open.
         if (Environment.GetEnvironmentVariable("DISPLAY") == null) return;
-        dialogAnswer = new Forms.Timer { Interval = 100 };
+        // A second's pause lets the dialog finish listing its folder before it is answered.
+        dialogAnswer = new Forms.Timer { Interval = 1000 };
         dialogAnswer.Tick += (s, e) => AnswerDialog();
         dialogAnswer.Start();
     }
