@@ -285,6 +285,13 @@ namespace Common.Classes
 
                 if (nCurGrpIdx == 0)
                 {
+                    // Under all groups, part n counts on through the groups in list order, as
+                    // GetPartsCount(0) sums them. For example, with groups of 2 and 1 parts, part 3
+                    // becomes the second group's listParts[0].
+                    nCurPartIndex = nPartIdx - 1;
+                    while (nCurPartIndex >= listMeshGroup[nCurGroupIndex].GetPartsCount())
+                        nCurPartIndex -= listMeshGroup[nCurGroupIndex++].GetPartsCount();
+                    nCurGroupIndex++;
                 }
                 else
                 {
