@@ -100,6 +100,8 @@ public class FabricManager : MonoBehaviour
 	public void OnFabricDblClick()
 	{
 		Debug.Log("[FabricSV] =====>>>>> Double Clicked!!! ::: " + curFabricIndex);
+
+		modelManager.SetModelTexture();
 	}
 
 	public void OnShowFileName()

@@ -582,6 +582,11 @@ public class ModelManager : MonoBehaviour
         if (c3dModel != null) c3dModel.setScale(new Vector2(mainManager.pMappingScale, mainManager.pMappingScale));
     }
 
+    public void SetModelTexture()
+    {
+        if (c3dModel != null) c3dModel.setTexture(fabricManager.GetCurTexture());
+    }
+
     #endregion
 
     public void OnExit()

@@ -83,6 +83,11 @@ namespace Common.Classes
             }
         }
 
+        public bool isSelected()
+        {
+            return listParts.Exists(x => x.bSelected);
+        }
+
         public void enablePart(bool bEnable)
         {
             if (nCurPartIdx == -1)
@@ -303,6 +308,16 @@ namespace Common.Classes
 
                 listMeshGroup[nCurGroupIndex - 1].selectPart(
                     nCurPartIndex, true, true);
+            }
+        }
+
+        public void setTexture(Texture2D _texture)
+        {
+            // Only the groups that selectGroup or selectParts chose take the texture; each puts it
+            // on its current part, or on every part while the whole group is current.
+            foreach (var x in listMeshGroup)
+            {
+                if (x.isSelected()) x.setTexture(_texture);
             }
         }
 
