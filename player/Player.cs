@@ -18,7 +18,6 @@ using Forms = System.Windows.Forms;
 public class Player
 {
     TextReader input;
-    Forms.Timer dialogAnswer;
 
     [STAThread]
     public static void Main()
@@ -32,12 +31,6 @@ public class Player
     public Player(TextReader input)
     {
         this.input = input;
-        // The dialog needs a display; without one no dialog can open.
-        if (Environment.GetEnvironmentVariable("DISPLAY") == null) return;
-        // A second's pause lets the dialog finish listing its folder before it is answered.
-        dialogAnswer = new Forms.Timer { Interval = 1000 };
-        dialogAnswer.Tick += (s, e) => AnswerDialog();
-        dialogAnswer.Start();
     }
 
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
@@ -227,14 +220,18 @@ public class Player
                 case "quit": return false;
                 case "wait": Engine.Run(Number(w[1])); return true;
                 case "key":
-                    var key = (KeyCode)Enum.Parse(typeof(KeyCode), w[1], true);
+                    KeyCode key = Key(w[1]);
                     Input.SetKey(key, true);
                     Engine.Run(Number(w[2]));
                     Input.SetKey(key, false);
                     return true;
                 case "mouse": Input.MoveMouse(new Vector3(Number(w[1]), Number(w[2]), 0)); break;
-                case "down": Input.SetMouseButton(int.Parse(w[1]), true); break;
-                case "up": Input.SetMouseButton(int.Parse(w[1]), false); break;
+                case "down":
+                case "up":
+                    // A mouse button's number, or a key held across the actions between, as for a drag with Q.
+                    if (int.TryParse(w[1], out int button)) Input.SetMouseButton(button, w[0] == "down");
+                    else Input.SetKey(Key(w[1]), w[0] == "down");
+                    break;
                 case "scroll": Input.Scroll(Number(w[1])); break;
                 case "show":
                     if (w.Length > 1 && target == null) return Nowhere(w[1]);
@@ -270,9 +267,10 @@ public class Player
     }
 
     static float Number(string s) { return float.Parse(s, Inv); }
+    static KeyCode Key(string s) { return (KeyCode)Enum.Parse(typeof(KeyCode), s, true); }
 
     /// <summary>An action on an object; false when the object has nothing for it.</summary>
-    static bool Do(string[] w, GameObject target)
+    bool Do(string[] w, GameObject target)
     {
         var pointer = new PointerEventData(EventSystem.current);
         Button button = target.GetComponent<Button>();
@@ -281,7 +279,7 @@ public class Player
         switch (w[0])
         {
             case "click" when button != null:
-                if (button.interactable) Handle(button.onClick.Invoke);
+                if (button.interactable) AnsweringDialogs(button.onClick.Invoke);
                 return true;
             case "click" when toggle != null:
                 if (toggle.interactable) Handle(() => toggle.isOn = !toggle.isOn);
@@ -323,6 +321,25 @@ public class Player
         try { handler(); }
         catch (TargetInvocationException e) { Console.WriteLine(e.InnerException); }
         catch (Exception e) { Console.WriteLine(e); }
+    }
+
+    /// <summary>Runs a click's handler; a folder dialog that it opens is answered from the input.</summary>
+    void AnsweringDialogs(Action click)
+    {
+        // The dialog needs a display; without one no dialog can open.
+        if (Environment.GetEnvironmentVariable("DISPLAY") == null)
+        {
+            Handle(click);
+            return;
+        }
+        // The timer ticks only while a dialog's own loop runs; a second's pause lets the dialog
+        // finish listing its folder before it is answered.
+        using (var timer = new Forms.Timer { Interval = 1000 })
+        {
+            timer.Tick += (s, e) => AnswerDialog();
+            timer.Start();
+            Handle(click);
+        }
     }
 
     /// <summary>While the folder dialog is open: the next line is typed as its file name; an empty line cancels it.</summary>
