@@ -12,7 +12,7 @@ namespace UnityEngine
     /// <summary>(host) The engine's own part: the scene, the frames and the screen.</summary>
     public static class Engine
     {
-        public const float FrameTime = 1 / 60f;
+        internal const float FrameTime = 1 / 60f;
         internal static List<GameObject> roots = new List<GameObject>();
         internal static List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static List<Coroutine> routines = new List<Coroutine>();

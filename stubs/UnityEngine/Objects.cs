@@ -193,7 +193,7 @@ namespace UnityEngine
         [NonSerialized] Transform up;
         [NonSerialized] List<Transform> children = new List<Transform>();
         public Vector3 localPosition { get; set; }
-        public Quaternion localRotation { get; set; } = Quaternion.identity;
+        internal Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = new Vector3(1, 1, 1);
 
         public Transform parent { get { return up; } }
