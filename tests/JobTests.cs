@@ -18,7 +18,7 @@ public class JobTests
         {
             s.AddModel("dress", "Woman", Meshes);
             s.Do("wait 0.5");
-            Assert.Equal(new[] { "Woman", "Man", "Child", "Shoes" }, JsonUtility.FromJson<csConfigData>(s.Saved).folderList);
+            Assert.Equal(new[] { "Woman", "Man", "Child", "Shoes" }, s.Saved.folderList);
             Assert.Equal(new[] { "Woman", "Man", "Child", "Shoes" }, Enumerable.Range(0, 4).Select(i => s.Text(Item("Categories", i) + "/Label")));
             Assert.Equal(eBtnStat.Click, s.At<CategoryItem>(Item("Categories", 0)).GetButtonStat());
             Assert.Equal("dress", s.At<ModelItem>(Item("Models", 0)).modelname);
@@ -132,7 +132,7 @@ public class JobTests
             Assert.Equal(eBtnStat.Click, s.At<FabricItem>(Item("Fabrics", 1)).GetButtonStat());
             Assert.Equal("b", s.Text(Panel + "PreviewName"));
             Assert.Equal(folder, s.At<TMP_InputField>(Panel + "FolderPath").text);
-            Assert.Equal(folder, JsonUtility.FromJson<csConfigData>(s.Saved).sFabricFolerPath);
+            Assert.Equal(folder, s.Saved.sFabricFolerPath);
         }
     }
 
@@ -197,7 +197,7 @@ public class JobTests
         {
             s.Do($"slide {Panel}MappingScale 2");
             Assert.All(Meshes, m => Assert.Equal(2f, s.At<MeshRenderer>($"{Model}/{m}").material.mainTextureScale.x));
-            Assert.Equal(2f, JsonUtility.FromJson<csConfigData>(s.Saved).fMappingScale);
+            Assert.Equal(2f, s.Saved.fMappingScale);
         }
     }
 
@@ -250,7 +250,7 @@ public class JobTests
         using (var s = Loaded())
         {
             s.Do($"slide {Panel}ZoomLevel 0.5", $"slide {Panel}RotationSpeed 2", $"slide {Panel}DragSensitivity 100", $"slide {Panel}MoveSensitivity 5");
-            var saved = JsonUtility.FromJson<csConfigData>(s.Saved);
+            var saved = s.Saved;
             Assert.Equal(new[] { 0.5f, 2, 100, 5 }, new[] { saved.fZoomStepSize, saved.fRotationSpeed, saved.fDragSensitivity, saved.fMoveSensitivity });
             s.Do($"click {Panel}ZoomIn");
             Assert.Equal(1.5f, s.At(Model).transform.localScale.x);
@@ -321,16 +321,16 @@ public class JobTests
             s.Fabrics("a.bmp");
             MakeScene(s, c => { c.bActiveScene = false; c.sFabricFolerPath = Path.Combine(s.Dir, "fabrics"); });
             s.Do("wait 0.5", $"click {Panel}ActiveScene");
-            Assert.True(JsonUtility.FromJson<csConfigData>(s.Saved).bActiveScene);
+            Assert.True(s.Saved.bActiveScene);
             Assert.Contains("sprite 3x3", Engine.Show(s.At("Canvas/BG")));
             s.Do($"click {Item("Categories", 1)}", "wait 0.1");
             Assert.Contains("sprite 4x4", Engine.Show(s.At("Canvas/BG")));
             s.Do($"click {Panel}ActiveScene");
             Assert.Contains("sprite 7x7", Engine.Show(s.At("Canvas/BG")));
-            Assert.False(JsonUtility.FromJson<csConfigData>(s.Saved).bActiveScene);
+            Assert.False(s.Saved.bActiveScene);
 
             s.Do($"click {Panel}Intro", $"click {Item("Categories", 0)}", "wait 0.1");
-            Assert.False(JsonUtility.FromJson<csConfigData>(s.Saved).bIntroAni);
+            Assert.False(s.Saved.bIntroAni);
             s.Do($"click {Item("Models", 0)}/0/0", $"click {Item("Models", 0)}/0/0", "wait 0.1");
             Assert.Equal(1f, s.At(Model).transform.localScale.x);
         }

@@ -63,7 +63,8 @@ public sealed class Session : IDisposable
     public GameObject At(string path) { return Player.Find(path); }
     public T At<T>(string path) { return Player.Find(path).GetComponent<T>(); }
     public string Text(string path) { return At<TMP_Text>(path).text; }
-    public string Saved { get { return File.ReadAllText(PathOf(eFolder.Config, "config.json")); } }
+    /// <summary>The settings as saved in Config/config.json.</summary>
+    public csConfigData Saved { get { return JsonUtility.FromJson<csConfigData>(File.ReadAllText(PathOf(eFolder.Config, "config.json"))); } }
 
     /// <summary>A one-colour BMP picture.</summary>
     public static void Picture(string path, int size, byte red, byte green = 0, byte blue = 0)
