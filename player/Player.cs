@@ -342,19 +342,43 @@ public class Player
         }
     }
 
-    /// <summary>While the folder dialog is open: the next line is typed as its file name; an empty line cancels it.</summary>
+    /// <summary>A picture's full path, typed once the dialog has moved to its folder.</summary>
+    string typed;
+
+    /// <summary>While the folder dialog is open: the next line is typed as its file name, a full path once the
+    /// dialog is in its folder; an empty line cancels it. A message box that the dialog shows is closed and reported.</summary>
     void AnswerDialog()
     {
-        Forms.Form dialog = Forms.Application.OpenForms.Cast<Forms.Form>().LastOrDefault(f => f.GetType().DeclaringType == typeof(Forms.CommonDialog));
-        if (dialog == null) return;
-        string answer = input.ReadLine();
-        if (string.IsNullOrEmpty(answer))
+        var forms = Forms.Application.OpenForms.Cast<Forms.Form>().ToList();
+        Forms.Form box = forms.LastOrDefault(f => f.GetType().DeclaringType == typeof(Forms.MessageBox));
+        if (box != null)
         {
-            dialog.DialogResult = Forms.DialogResult.Cancel;
+            object text = box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(box);
+            Console.WriteLine(text ?? "The folder dialog refused the name");
+            box.DialogResult = Forms.DialogResult.OK;
             return;
         }
+        Forms.Form dialog = forms.LastOrDefault(f => f.GetType().DeclaringType == typeof(Forms.CommonDialog));
+        if (dialog == null) return;
+        string answer = typed;
+        typed = null;
+        if (answer == null)
+        {
+            answer = input.ReadLine();
+            if (string.IsNullOrEmpty(answer))
+            {
+                dialog.DialogResult = Forms.DialogResult.Cancel;
+                return;
+            }
+            if (Path.IsPathRooted(answer) && Directory.Exists(Path.GetDirectoryName(answer)))
+            {
+                typed = answer;
+                answer = Path.GetDirectoryName(answer);
+            }
+        }
         dialog.ActiveControl.Text = answer;
-        dialog.AcceptButton.PerformClick();
+        // Clicked after this tick: the timer does not tick while its handler runs, and it must answer a message box.
+        dialog.BeginInvoke((Forms.MethodInvoker)dialog.AcceptButton.PerformClick);
     }
 
     #endregion

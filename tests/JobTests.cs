@@ -125,8 +125,9 @@ public class JobTests
             Picture(Path.Combine(folder, "a.bmp"), 1, 10);
             Picture(Path.Combine(folder, "b.bmp"), 2, 20);
             File.WriteAllText(Path.Combine(folder, "notes.txt"), "not a picture");
-            s.Restart(Path.Combine(folder, "b.bmp"));
+            s.Restart(Path.Combine(folder, "missing.bmp"), Path.Combine(folder, "b.bmp"));
             s.Do("wait 0.5", $"click {Panel}FolderOpen", "wait 0.5");
+            Assert.Contains("missing.bmp\" does not exist", s.Log.ToString());
             Assert.Equal(new[] { "a", "b", "c" }, Enumerable.Range(0, 3).Select(i => s.Text(Item("Fabrics", i) + "/0/0/Name")));
             Assert.Equal(3, s.At(Panel + "Fabrics/Viewport/Content").transform.childCount);
             Assert.Equal(eBtnStat.Click, s.At<FabricItem>(Item("Fabrics", 1)).GetButtonStat());
