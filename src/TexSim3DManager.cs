@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 using UnityEngine.UI;
@@ -11,6 +12,7 @@ using Common.EnumTypes;
 using Common.Classes;
 using TMPro;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Runtime.CompilerServices;
 
 public class TexSim3DManager : MonoBehaviour
@@ -241,6 +243,7 @@ public class TexSim3DManager : MonoBehaviour
                 using (CryptoStream crypto = new CryptoStream(fileStream, RM.CreateDecryptor(), CryptoStreamMode.Read))
                 {
                     BinaryFormatter formatter = new BinaryFormatter();
+                    formatter.Binder = new DataFileBinder();
                     returnData = (List<csSceneInfo>)formatter.Deserialize(crypto);
                 }
                 RM.Clear();
@@ -372,6 +375,7 @@ public class TexSim3DManager : MonoBehaviour
                 using (CryptoStream crDecryptStream = new CryptoStream(fileStream, RM.CreateDecryptor(), CryptoStreamMode.Read))
                 {
                     BinaryFormatter formatter = new BinaryFormatter();
+                    formatter.Binder = new DataFileBinder();
                     returnData = (csModelInfo)formatter.Deserialize(crDecryptStream);
 
                 }
@@ -385,6 +389,24 @@ public class TexSim3DManager : MonoBehaviour
         }
 
         return returnData;
+    }
+
+    /// <summary>
+    /// The model and scene files hold only these types; the formatter makes no other. Names are
+    /// compared without their assembly versions.
+    /// </summary>
+    sealed class DataFileBinder : SerializationBinder
+    {
+        static readonly Type[] types = { typeof(csModelInfo), typeof(csSceneInfo), typeof(List<csSceneInfo>) };
+
+        static string Bare(string typeName) { return Regex.Replace(typeName, @", [^\[\]]*", ""); }
+
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            foreach (Type type in types)
+                if (Bare(type.FullName) == Bare(typeName)) return type;
+            throw new SerializationException("Not a type of the program's data files: " + typeName);
+        }
     }
     #region ::Path
     public string GetPath(eFolder folderName)
