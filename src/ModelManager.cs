@@ -160,7 +160,7 @@ public class ModelManager : MonoBehaviour
         if (AniCoroutine != null) StopCoroutine(AniCoroutine);
 
         // Unload(true) also frees assets from the previous bundle, so the old model loses its
-        // meshes and materials until it is destroyed below.
+        // meshes and materials until it is destroyed below, or by DropModel on a failed load.
         if (loadedModelBundle != null) loadedModelBundle.Unload(true);
 
         string path = Path.Combine(mainManager.GetPath(eFolder.ModelData), modelItem.modelname + ".yw3d");
@@ -172,6 +172,7 @@ public class ModelManager : MonoBehaviour
         {
 
             Debug.Log("Failed to load Model Bundle!");
+            DropModel();
             StartCoroutine(SetLoadingProgress(eLoading.Fail));
             yield break;
         }
@@ -207,6 +208,11 @@ public class ModelManager : MonoBehaviour
             StartCoroutine(SetLoadingProgress(eLoading.Hide));
             // When the intro animation is off, the model appears at once at its prefab scale.
             if (mainManager.pIntroAni) AniCoroutine = StartCoroutine(IntroAnimation(model, 1f, 180f));
+        }
+        else
+        {
+            DropModel();
+            StartCoroutine(SetLoadingProgress(eLoading.Fail));
         }
     }
 
@@ -283,6 +289,8 @@ public class ModelManager : MonoBehaviour
     {
         Debug.Log(folder);
         curFolder = folder;
+        // A list position is only valid for the list it came from.
+        curModelIndex = 0;
         string path = Path.Combine(root, folder);
 
         modelItemList = modelSV.MakeModelList(path);
@@ -574,6 +582,18 @@ public class ModelManager : MonoBehaviour
         c3dModel = new cs3DModel(model, modelItem.modelname, fabricManager.GetCurTexture());
         SetModelScale();
         return true;
+    }
+
+    /// <summary>
+    /// A failed load leaves no model: the old one lost its assets with its bundle, so it goes, as
+    /// a loaded model's successor would retire it, and its group buttons with it.
+    /// </summary>
+    void DropModel()
+    {
+        if (model == null) return;
+        c3dModel.ResetModel();
+        Destroy(model);
+        groupSV.MakeButtons(GetGroupCount());
     }
 
     public void SetModelScale()

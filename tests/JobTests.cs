@@ -42,6 +42,13 @@ public class JobTests
             s.Do($"click {Item("Categories", 0)}", "wait 0.2");
             Assert.Equal("dress", s.At<ModelItem>(Item("Models", 0)).modelname);
             Assert.Equal(eBtnStat.Select, s.At<ModelItem>(Item("Models", 0)).GetButtonStat());
+
+            // A model clicked further down another category's list leaves Select to this list.
+            s.AddModel("hat", "Child");
+            s.AddModel("bag", "Child");
+            s.Do($"click {Item("Categories", 2)}", "wait 0.2", $"click {Item("Models", 1)}/0/0", $"click {Item("Categories", 1)}", "wait 0.2");
+            s.Do($"click {Panel}Select", "wait 0.2");
+            Assert.NotNull(s.At("suit(Clone)"));
         }
     }
 

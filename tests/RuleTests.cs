@@ -45,11 +45,17 @@ public class RuleTests
         using (var s = new Session())
         {
             s.AddModel("dress", "Woman");
+            s.AddModel("suit", "Man", "1_1_1_a", "2_1_1_b");
             s.Fabrics("a.bmp");
-            s.Do("wait 0.5", $"click {Item("Models", 0)}/0/0", $"click {Item("Models", 0)}/0/0", "wait 0.2");
+            s.Do("wait 0.5", $"click {Item("Categories", 1)}", "wait 0.2", $"click {Item("Models", 0)}/0/0", $"click {Item("Models", 0)}/0/0", "wait 1.2");
+            Assert.NotNull(s.At("suit(Clone)"));
+            s.Do($"click {Item("Categories", 0)}", "wait 0.2", $"click {Item("Models", 0)}/0/0", $"click {Item("Models", 0)}/0/0", "wait 0.2");
             Assert.True(s.At(Panel + "ModelLoading").activeSelf);
             Assert.StartsWith("Failed to load model.", s.Text(Panel + "ModelLoading/Text"));
             Assert.Null(s.At(Model));
+            // The model shown before lost its assets with its bundle; it goes, with its groups.
+            Assert.Null(s.At("suit(Clone)"));
+            Assert.Equal(1, s.At(Panel + "Groups/Viewport/Content").transform.childCount);
         }
     }
 
