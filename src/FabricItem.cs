@@ -24,6 +24,10 @@ public class FabricItem : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
 	[HideInInspector]
 	public string imgPath;
 
+	// The thumbnail's texture and sprite are made for this item alone and go with it.
+	private Texture2D thumbTexture;
+	private Sprite thumbSprite;
+
 	private void Start()
 	{
 		Color c = gameObject.GetComponent<Image>().color;
@@ -32,19 +36,25 @@ public class FabricItem : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
 		gameObject.GetComponent<Image>().color = c;
 	}
 
+	private void OnDestroy()
+	{
+		if (thumbSprite != null) Destroy(thumbSprite);
+		if (thumbTexture != null) Destroy(thumbTexture);
+	}
+
 	public void MakeButton(FabricSV sv, int idx, string imgpath)
 	{
 		try 
 		{
 			byte[] b = File.ReadAllBytes(imgpath);
 			// LoadImage resizes this 1x1 texture to the decoded image size.
-			Texture2D t = new Texture2D(1, 1);
+			Texture2D t = thumbTexture = new Texture2D(1, 1);
 			t.LoadImage(b);
 
 			// Expects thumbnail at child 0/0 and its name label at 0/0/0; FabricSV.ShowFabricName
 			// relies on the same path.
 			GameObject g = transform.GetChild(0).GetChild(0).gameObject;
-			g.GetComponent<Image>().sprite = Sprite.Create(t, new Rect(0f, 0f, t.width, t.height), new Vector2(0.5f, 0.5f));			
+			g.GetComponent<Image>().sprite = thumbSprite = Sprite.Create(t, new Rect(0f, 0f, t.width, t.height), new Vector2(0.5f, 0.5f));			
 			g = transform.GetChild(0).GetChild(0).GetChild(0).gameObject;
 			g.GetComponent<TMP_Text>().text = Path.GetFileNameWithoutExtension(imgpath);
 

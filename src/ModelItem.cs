@@ -28,6 +28,10 @@ public class ModelItem : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
     [HideInInspector]
     public string modelname;
 
+    // The thumbnail's texture and sprite are made for this item alone and go with it.
+    Texture2D thumpTexture;
+    Sprite thumpSprite;
+
     //-----------------------------------------------------------------------
     void Start()
     {
@@ -43,13 +47,19 @@ public class ModelItem : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
         obj.GetComponent<Image>().color = tempColor;
     }
 
+    void OnDestroy()
+    {
+        if (thumpSprite != null) Destroy(thumpSprite);
+        if (thumpTexture != null) Destroy(thumpTexture);
+    }
+
     //-----------------------------------------------------------------------
     public void MakeButton(ModelSV sv, int idx, Common.Classes.csModelInfo modelInfo)
     {
         try
         {
             // The 1x1 size is a placeholder; LoadImage resizes the texture to the decoded image.
-            Texture2D thumpTexture = new Texture2D(1, 1);
+            thumpTexture = new Texture2D(1, 1);
             thumpTexture.LoadImage(modelInfo.byteThumpImg);
 
             string groupInfo = $"{modelInfo.nGroup}-{modelInfo.nPart}";
@@ -57,7 +67,7 @@ public class ModelItem : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
             // image texture
             GameObject obj = transform.GetChild(0).GetChild(0).gameObject;
             // Pivot (0.5, 0.5) centres the sprite; the rect spans the whole decoded image.
-            obj.GetComponent<Image>().sprite = Sprite.Create(thumpTexture, new Rect(0.0f, 0.0f, thumpTexture.width, thumpTexture.height), new Vector2(0.5f, 0.5f));
+            obj.GetComponent<Image>().sprite = thumpSprite = Sprite.Create(thumpTexture, new Rect(0.0f, 0.0f, thumpTexture.width, thumpTexture.height), new Vector2(0.5f, 0.5f));
 
             // grop name
             obj = transform.GetChild(0).GetChild(0).GetChild(0).gameObject;

@@ -132,8 +132,12 @@ public class JobTests
             Picture(Path.Combine(folder, "a.bmp"), 1, 10);
             Picture(Path.Combine(folder, "b.bmp"), 2, 20);
             File.WriteAllText(Path.Combine(folder, "notes.txt"), "not a picture");
+            s.Fabrics("x.bmp");
             s.Restart(Path.Combine(folder, "missing.bmp"), Path.Combine(folder, "b.bmp"));
-            s.Do("wait 0.5", $"click {Panel}FolderOpen", "wait 0.5");
+            s.Do("wait 0.5");
+            Sprite remembered = s.At<Image>(Item("Fabrics", 0) + "/0/0").sprite;
+            s.Do($"click {Panel}FolderOpen", "wait 0.5");
+            Assert.True(remembered == null, "the remembered folder's thumbnails go with its list");
             Assert.Contains("missing.bmp\" does not exist", s.Log.ToString());
             Assert.Equal(new[] { "a", "b", "c" }, Enumerable.Range(0, 3).Select(i => s.Text(Item("Fabrics", i) + "/0/0/Name")));
             Assert.Equal(3, s.At(Panel + "Fabrics/Viewport/Content").transform.childCount);

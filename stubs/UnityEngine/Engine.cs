@@ -77,7 +77,7 @@ namespace UnityEngine
             for (int i = 0; i < frames && !QuitRequested; i++) RunFrame();
         }
 
-        static void Call(MonoBehaviour b, string method)
+        internal static void Call(MonoBehaviour b, string method)
         {
             for (Type t = b.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
             {

@@ -167,6 +167,7 @@ namespace UnityEngine
 
         void Gone()
         {
+            components.OfType<MonoBehaviour>().ToList().ForEach(b => Engine.Call(b, "OnDestroy"));
             base.DestroyNow();
             components.ForEach(c => c.pending = c.destroyed = true);
             foreach (Transform child in own) child.gameObject.Gone();
