@@ -271,10 +271,10 @@ namespace UnityEngine
 
         public void StopCoroutine(Coroutine routine) { routine.done = true; }
 
-        /// <summary>Stops the routines this behaviour started from the method of that name.</summary>
-        public void StopCoroutine(string methodName)
+        /// <summary>Stops the routine this behaviour started from that enumerator.</summary>
+        public void StopCoroutine(IEnumerator routine)
         {
-            foreach (Coroutine c in Engine.routines.Where(c => c.owner == this && c.method == methodName))
+            foreach (Coroutine c in Engine.routines.Where(c => c.owner == this && c.routine == routine))
                 c.done = true;
         }
     }
@@ -290,9 +290,8 @@ namespace UnityEngine
     public class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal string method;
         internal bool done;
-        IEnumerator routine;
+        internal IEnumerator routine;
         int frame;
         float time;
 
@@ -300,9 +299,6 @@ namespace UnityEngine
         {
             this.owner = owner;
             this.routine = routine;
-            // A compiler-made routine's class is named "<Method>d__N".
-            string type = routine.GetType().Name;
-            method = type.StartsWith("<") ? type.Substring(1, type.IndexOf('>') - 1) : type;
         }
 
         internal bool Ready { get { return !done && !owner.pending && Engine.frame >= frame && Time.time >= time - 1e-4f; } }

@@ -31,7 +31,7 @@ namespace Common.Classes
 
         public void Stop()
         {
-            StopCoroutine(enumerator.ToString());
+            StopCoroutine(enumerator);
             Destroy(gameObject);
         }
 
