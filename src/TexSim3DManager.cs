@@ -147,9 +147,9 @@ public class TexSim3DManager : MonoBehaviour
         string filePath = System.IO.Path.Combine(path, fileName);
         if( File.Exists(filePath) )
         {
-            string permissionJson = File.ReadAllText(filePath);
+            string jsonData = File.ReadAllText(filePath);
 
-            T obj = JsonUtility.FromJson<T>(permissionJson);
+            T obj = JsonUtility.FromJson<T>(jsonData);
             return obj;
         }
         else return default(T);
@@ -193,9 +193,9 @@ public class TexSim3DManager : MonoBehaviour
             }
 
         }
-        catch (Exception apo)
+        catch (Exception e)
         {
-            Console.WriteLine(apo.ToString());
+            Console.WriteLine(e.ToString());
         }
     }
 
@@ -207,13 +207,13 @@ public class TexSim3DManager : MonoBehaviour
         templist = GetSceneData();
         if (templist != null)
         {
-            foreach (csSceneInfo isceInfo in templist)
+            foreach (csSceneInfo sceneInfo in templist)
             {
                 ModelManager.stSceneInfo st = new ModelManager.stSceneInfo();
                 Texture2D tex = new Texture2D(1, 1);
-                ImageConversion.LoadImage(tex, isceInfo.byteImg); 
+                ImageConversion.LoadImage(tex, sceneInfo.byteImg); 
                 st.sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
-                st.name = isceInfo.sSceneName;
+                st.name = sceneInfo.sSceneName;
                 sceneList.Add(st);
             }
         }
@@ -249,9 +249,9 @@ public class TexSim3DManager : MonoBehaviour
                 RM.Clear();
             }
         }
-        catch (Exception apo)
+        catch (Exception e)
         {
-            Console.WriteLine(apo.ToString());
+            Console.WriteLine(e.ToString());
             return null;
         }
 
@@ -342,18 +342,18 @@ public class TexSim3DManager : MonoBehaviour
                 RM.IV = encrypt_IV;
 
 
-                using (CryptoStream crDecryptStream = new CryptoStream(fileStream, RM.CreateEncryptor(), CryptoStreamMode.Write))
+                using (CryptoStream cryptoStream = new CryptoStream(fileStream, RM.CreateEncryptor(), CryptoStreamMode.Write))
                 {
                     BinaryFormatter bFormatter = new BinaryFormatter();
-                    bFormatter.Serialize(crDecryptStream, modelInfo);
+                    bFormatter.Serialize(cryptoStream, modelInfo);
                 }
                 RM.Clear();
             }
 
         }
-        catch (Exception apo)
+        catch (Exception e)
         {
-            Console.WriteLine(apo.ToString());
+            Console.WriteLine(e.ToString());
         }
 
     }
@@ -382,9 +382,9 @@ public class TexSim3DManager : MonoBehaviour
                 RM.Clear();
             }
         }
-        catch (Exception apo)
+        catch (Exception e)
         {
-            Console.WriteLine(apo.ToString());
+            Console.WriteLine(e.ToString());
             return null;
         }
 
