@@ -75,10 +75,10 @@ public class CategorySV : MonoBehaviour
     {
 		Debug.Log("[CategorySV] =====>>>>> Clicked !!! " + index);
 
-		SetCategorylItem(index);
+		SetCategoryItem(index);
 	}
 
-	public void SetCategorylItem(int index)
+	public void SetCategoryItem(int index)
 	{
 		foreach(CategoryItem s in categoryItemList)
 		{

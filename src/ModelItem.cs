@@ -8,7 +8,7 @@ using UnityEngine.EventSystems;
 //-----------------------------------------------------------------------
 public class ModelItem : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
 {
-    private Color normaItemColor = new Color(0.7372549F, 0.7372549F, 0.7372549F);
+    private Color normalItemColor = new Color(0.7372549F, 0.7372549F, 0.7372549F);
     private Color normalBgColor = new Color(0.78431374F, 0.78431374F, 0.78431374F);
     private Color clickItemColor = new Color(0F, 0F, 0F);
     private Color clickBgColor = new Color(1F, 1F, 1F);
@@ -29,8 +29,8 @@ public class ModelItem : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
     public string modelname;
 
     // The thumbnail's texture and sprite are made for this item alone and go with it.
-    Texture2D thumpTexture;
-    Sprite thumpSprite;
+    Texture2D thumbTexture;
+    Sprite thumbSprite;
 
     //-----------------------------------------------------------------------
     void Start()
@@ -49,8 +49,8 @@ public class ModelItem : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
 
     void OnDestroy()
     {
-        if (thumpSprite != null) Destroy(thumpSprite);
-        if (thumpTexture != null) Destroy(thumpTexture);
+        if (thumbSprite != null) Destroy(thumbSprite);
+        if (thumbTexture != null) Destroy(thumbTexture);
     }
 
     //-----------------------------------------------------------------------
@@ -59,15 +59,15 @@ public class ModelItem : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
         try
         {
             // The 1x1 size is a placeholder; LoadImage resizes the texture to the decoded image.
-            thumpTexture = new Texture2D(1, 1);
-            thumpTexture.LoadImage(modelInfo.byteThumpImg);
+            thumbTexture = new Texture2D(1, 1);
+            thumbTexture.LoadImage(modelInfo.byteThumpImg);
 
             string groupInfo = $"{modelInfo.nGroup}-{modelInfo.nPart}";
 
             // image texture
             GameObject obj = transform.GetChild(0).GetChild(0).gameObject;
             // Pivot (0.5, 0.5) centres the sprite; the rect spans the whole decoded image.
-            obj.GetComponent<Image>().sprite = thumpSprite = Sprite.Create(thumpTexture, new Rect(0.0f, 0.0f, thumpTexture.width, thumpTexture.height), new Vector2(0.5f, 0.5f));
+            obj.GetComponent<Image>().sprite = thumbSprite = Sprite.Create(thumbTexture, new Rect(0.0f, 0.0f, thumbTexture.width, thumbTexture.height), new Vector2(0.5f, 0.5f));
 
             // grop name
             obj = transform.GetChild(0).GetChild(0).GetChild(0).gameObject;
@@ -140,8 +140,8 @@ public class ModelItem : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
         switch (btnStat)
         {
             case eBtnStat.Normal:
-                normaItemColor.a = 0f;
-                GetComponent<Image>().color = normaItemColor;
+                normalItemColor.a = 0f;
+                GetComponent<Image>().color = normalItemColor;
 
                 normalBgColor.a = 0f;
                 obj = transform.GetChild(0).gameObject;
