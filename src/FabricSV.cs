@@ -131,7 +131,7 @@ public class FabricSV : MonoBehaviour
 		}
 	#endregion
 
-		bool state = (fabricItemList.Count > 0) ? true : false;
+		bool state = fabricItemList.Count > 0;
 		mainManager.enableButton(buttonMapping, state);
 
 	}

@@ -318,7 +318,7 @@ public class ModelManager : MonoBehaviour
     {
         // curModelIndex is a list position and is only valid for the current list; a double click
         // is simulated so the model loads.
-        if (modelItemList.Count > 0) modelSV.SetModelItem(modelItemList[curModelIndex].GetComponent<ModelItem>().index, eMouseStat.LBtnDblClick, true);
+        if (modelItemList.Count > 0) modelSV.SetModelItem(modelItemList[curModelIndex].index, eMouseStat.LBtnDblClick, true);
     }
     public void OnModelClick(int modelIndex)
     {
@@ -328,7 +328,7 @@ public class ModelManager : MonoBehaviour
 
     public void OnModelDblClick()
     {
-        StartCoroutine(LoadModelAsync(modelItemList[curModelIndex].GetComponent<ModelItem>()));
+        StartCoroutine(LoadModelAsync(modelItemList[curModelIndex]));
     }
 
     //-----------------------------------------------------------------------

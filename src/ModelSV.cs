@@ -78,9 +78,9 @@ public class ModelSV : MonoBehaviour
 
         int index = 0;
 
-        foreach (var fpath in filesPath.Select((e, i) => new { path = e, cnt = i }))
+        foreach (string fpath in filesPath)
         {
-            Common.Classes.csModelInfo modelInfo = mainManager.LoadModelInfo(fpath.path);
+            csModelInfo modelInfo = mainManager.LoadModelInfo(fpath);
             if (modelInfo == null) continue;
 
             ModelItem item = Instantiate(modelItemPref, modelItemParent);
@@ -88,9 +88,6 @@ public class ModelSV : MonoBehaviour
             // the list.
             item.MakeButton(this, index++, modelInfo);
             modelItemList.Add(item);
-
-            modelInfo = null;
-            item = null;
         }
         modelItemList.TrimExcess();
 
@@ -104,7 +101,7 @@ public class ModelSV : MonoBehaviour
             curIndex = -1;
         }
 
-        bool haveContext = modelItemList.Count > 0 ? true : false;
+        bool haveContext = modelItemList.Count > 0;
         mainManager.enableButton(buttonSelect, haveContext);
 
         modelManager.SetLoadingStatus(eLoading.Hide);

@@ -203,8 +203,7 @@ public class TexSim3DManager : MonoBehaviour
     {
         sceneList = new List<ModelManager.stSceneInfo>();
 
-        List<csSceneInfo> templist = new List<csSceneInfo>();
-        templist = GetSceneData();
+        List<csSceneInfo> templist = GetSceneData();
         if (templist != null)
         {
             foreach (csSceneInfo sceneInfo in templist)
@@ -267,8 +266,7 @@ public class TexSim3DManager : MonoBehaviour
 
     public bool HaveScene()
     {
-        if (sceneList.Count > 0) return true;
-        else return false;
+        return sceneList.Count > 0;
     }
 
     public void ChangeScene(string curFolder, bool bOnlyOne = false)
