@@ -8,10 +8,10 @@ using UnityEngine.EventSystems;
 //-----------------------------------------------------------------------
 public class ModelItem : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
 {
-    private Color normalItemColor = new Color(0.7372549F, 0.7372549F, 0.7372549F);
-    private Color normalBgColor = new Color(0.78431374F, 0.78431374F, 0.78431374F);
-    private Color clickItemColor = new Color(0F, 0F, 0F);
-    private Color clickBgColor = new Color(1F, 1F, 1F);
+    private Color normalItemColor = new Color(188 / 255f, 188 / 255f, 188 / 255f);
+    private Color normalBgColor = new Color(200 / 255f, 200 / 255f, 200 / 255f);
+    private Color clickItemColor = Color.black;
+    private Color clickBgColor = Color.white;
     private Color selectItemColor = new Color(1F, 0F, 0F);
     private Color selectBgColor = Color.green;
     private eBtnStat btnStat = eBtnStat.Normal;
