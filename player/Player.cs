@@ -7,6 +7,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Common.Classes;
 using Common.EnumTypes;
 using TMPro;
@@ -332,9 +333,8 @@ public class Player
             Handle(click);
             return;
         }
-        // The timer ticks only while a dialog's own loop runs; a second's pause lets the dialog
-        // finish listing its folder before it is answered.
-        using (var timer = new Forms.Timer { Interval = 1000 })
+        // The timer ticks only while a dialog's own loop runs.
+        using (var timer = new Forms.Timer { Interval = 100 })
         {
             timer.Tick += (s, e) => AnswerDialog();
             timer.Start();
@@ -360,25 +360,68 @@ public class Player
         }
         Forms.Form dialog = forms.LastOrDefault(f => f.GetType().DeclaringType == typeof(Forms.CommonDialog));
         if (dialog == null) return;
+        object thumbnailLock = Listed(dialog);
+        if (thumbnailLock == null) return;
+        Forms.IButtonControl button = dialog.AcceptButton;
         string answer = typed;
         typed = null;
         if (answer == null)
         {
             answer = input.ReadLine();
-            if (string.IsNullOrEmpty(answer))
-            {
-                dialog.DialogResult = Forms.DialogResult.Cancel;
-                return;
-            }
-            if (Path.IsPathRooted(answer) && Directory.Exists(Path.GetDirectoryName(answer)))
+            if (string.IsNullOrEmpty(answer)) button = dialog.CancelButton;
+            else if (Path.IsPathRooted(answer) && Directory.Exists(Path.GetDirectoryName(answer)))
             {
                 typed = answer;
                 answer = Path.GetDirectoryName(answer);
             }
         }
-        dialog.ActiveControl.Text = answer;
+        if (button == dialog.AcceptButton) dialog.ActiveControl.Text = answer;
         // Clicked after this tick: the timer does not tick while its handler runs, and it must answer a message box.
-        dialog.BeginInvoke((Forms.MethodInvoker)dialog.AcceptButton.PerformClick);
+        dialog.BeginInvoke((Forms.MethodInvoker)(() =>
+        {
+            try { button.PerformClick(); }
+            finally { Monitor.Exit(thumbnailLock); }
+        }));
+    }
+
+    /// <summary>Mono's dialog lists its folder on one thread, then makes the thumbnails of its pictures on another, which
+    /// holds a lock while it waits for the dialog's thread; a click that stops it meanwhile waits for that lock for ever.
+    /// So the dialog is answered once it has listed its folder and made the thumbnail of every picture that it can read:
+    /// then that lock is taken here, and held through the click. Null while the dialog is busy.</summary>
+    static object Listed(Forms.Form dialog)
+    {
+        Forms.ListView view = dialog.Controls.OfType<Forms.ListView>().First();
+        object maker = Hidden(view, "thumbCreator");
+        if (maker == null) return null;
+        object thumbnailLock = Hidden(maker, "lockobject");
+        if (!Monitor.TryEnter(thumbnailLock)) return null;
+        foreach (object entry in view.Items.Cast<object>().Select(item => Hidden(item, "FSEntry")))
+        {
+            if ((bool)Hidden(entry, "IsImageFile") && Hidden(entry, "Image") == null && Readable((string)Hidden(entry, "FullName")))
+            {
+                Monitor.Exit(thumbnailLock);
+                return null;
+            }
+        }
+        return thumbnailLock;
+    }
+
+    /// <summary>Whether Mono reads the picture, as the dialog does to make its thumbnail.</summary>
+    static bool Readable(string path)
+    {
+        try { new System.Drawing.Bitmap(path).Dispose(); return true; }
+        catch (Exception) { return false; }
+    }
+
+    /// <summary>A field, property or method without arguments of Mono's that it does not make public.</summary>
+    static object Hidden(object owner, string name)
+    {
+        const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+        Type type = owner.GetType();
+        FieldInfo field = type.GetField(name, flags);
+        if (field != null) return field.GetValue(owner);
+        PropertyInfo property = type.GetProperty(name, flags);
+        return property != null ? property.GetValue(owner) : type.GetMethod(name, flags).Invoke(owner, null);
     }
 
     #endregion

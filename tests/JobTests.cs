@@ -133,7 +133,7 @@ public class JobTests
             Picture(Path.Combine(folder, "b.bmp"), 2, 20);
             File.WriteAllText(Path.Combine(folder, "notes.txt"), "not a picture");
             s.Fabrics("x.bmp");
-            s.Restart(Path.Combine(folder, "missing.bmp"), Path.Combine(folder, "b.bmp"));
+            s.Restart(Path.Combine(folder, "missing.bmp"), Path.Combine(folder, "b.bmp"), "c.bmp");
             s.Do("wait 0.5");
             Sprite remembered = s.At<Image>(Item("Fabrics", 0) + "/0/0").sprite;
             s.Do($"click {Panel}FolderOpen", "wait 0.5");
@@ -145,6 +145,8 @@ public class JobTests
             Assert.Equal("b", s.Text(Panel + "PreviewName"));
             Assert.Equal(folder, s.At<TMP_InputField>(Panel + "FolderPath").text);
             Assert.Equal(folder, s.Saved.sFabricFolerPath);
+            s.Do($"click {Panel}FolderOpen", "wait 0.5");
+            Assert.Equal("c", s.Text(Panel + "PreviewName"));
         }
     }
 
